@@ -1,0 +1,8 @@
+namespace PowerPhoneCti
+{
+    public enum CallType
+    {
+        Incoming = 1,
+        Outgoing = 2,
+    }
+}
