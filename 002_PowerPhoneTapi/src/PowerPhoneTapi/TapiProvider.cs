@@ -111,7 +111,7 @@ namespace PowerPhoneTapi
             //　呼び出すイベントが何を指しているか確認し、イベントを呼び出す
             if (e.CallState == CallState.Connected || e.CallState == CallState.Disconnected)
             {
-                var callState = e.CallState == CallState.Connected ? PhoneCallState.CallStarted : PhoneCallState.CallAnswered;
+                var callState = e.CallState == CallState.Connected ? PhoneCallState.Connected : PhoneCallState.Disconnected;
 
                 string CallerId = string.IsNullOrWhiteSpace(e.Call.ConnectedId) ? e.Call.CallerId : e.Call.ConnectedId;
 
@@ -411,7 +411,7 @@ namespace PowerPhoneTapi
 
             var callId = "";
             var callName = "";
-            var callType = CallType.INCOMING;
+            var callType = CallType.Incoming;
 
             lock (_locker)
             {
@@ -431,14 +431,14 @@ namespace PowerPhoneTapi
                     {
                         callId = call.CalledId;
                         callName = call.CalledName;
-                        callType = CallType.OUTGOING;
+                        callType = CallType.Outgoing;
                     }
                     else
                     {
 
                         callId = string.IsNullOrWhiteSpace(call.ConnectedId) ? call.CallerId : call.ConnectedId;
                         callName = string.IsNullOrWhiteSpace(call.ConnectedId) ? call.CallerName : call.ConnectedName;
-                        callType = CallType.INCOMING;
+                        callType = CallType.Incoming;
                     }
 
                     if (CheckCall(callId))

@@ -19,7 +19,7 @@ namespace PowerPhoneCti.Properties
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("PowerPhoneTapiAsterisk, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null")]
+        [global::System.Configuration.DefaultSettingValueAttribute("PowerPhoneTapi, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null")]
         public string TapiProviderAssemblyFullName
         {
             get
@@ -30,7 +30,7 @@ namespace PowerPhoneCti.Properties
 
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("PowerPhoneTapiAsterisk.TapiAsteriskProvider")]
+        [global::System.Configuration.DefaultSettingValueAttribute("PowerPhoneTapi.TapiProvider")]
         public string TapiProviderTypeName
         {
             get
