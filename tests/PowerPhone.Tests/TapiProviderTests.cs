@@ -141,7 +141,7 @@ namespace PowerPhone.Tests
         [Fact]
         public void FiltersIgnoreShortBlankAndPrefixedNumbers()
         {
-            _provider.IgnoreCallCallIdStartsWith = "0800,  ANONYMOUS";
+            _provider.IgnoreCallCallIdStartsWith = "0800,  ,  ANONYMOUS";
             _provider.ActiveLine = _provider.AvailableLines[0];
 
             foreach (string number in new[] { "030123", null, "08001234567", "anonymous-caller", "0301234567" })

@@ -478,7 +478,7 @@ namespace PowerPhoneTapi
                 {
                     var trimS = s.TrimStart(' ');
 
-                    if (callId.StartsWith(trimS, StringComparison.OrdinalIgnoreCase))
+                    if (trimS.Length > 0 && callId.StartsWith(trimS, StringComparison.OrdinalIgnoreCase))
                     {
                         result = true;
                         break;
