@@ -14,8 +14,8 @@ namespace PowerPhoneTapi
         private Line _activeLine = null;
         private TapiLine _tapiLine = null;
         private int _ignoreCallCallIdLength = 7;
-        private string _ignoreCalIdStartsWith = "";
-        private List<string> _ignoreCalIdsStartsWith = new List<string>();
+        private string _ignoreCallCallIdStartsWith = "";
+        private List<string> _ignoreCallCallIdsStartsWith = new List<string>();
 
 
         private List<Line> _availableLines = new List<Line>();
@@ -42,17 +42,17 @@ namespace PowerPhoneTapi
 
         public string IgnoreCallCallIdStartsWith
         {
-            get => _ignoreCalIdStartsWith;
+            get => _ignoreCallCallIdStartsWith;
             set
             {
-                _ignoreCalIdStartsWith = value;
+                _ignoreCallCallIdStartsWith = value;
 
-                _ignoreCalIdsStartsWith.Clear();
+                _ignoreCallCallIdsStartsWith.Clear();
 
-                if (!string.IsNullOrWhiteSpace(_ignoreCalIdStartsWith))
+                if (!string.IsNullOrWhiteSpace(_ignoreCallCallIdStartsWith))
                 {
-                    _ignoreCalIdsStartsWith.AddRange(
-                        _ignoreCalIdStartsWith.Split(
+                    _ignoreCallCallIdsStartsWith.AddRange(
+                        _ignoreCallCallIdStartsWith.Split(
                             new char[] { ',' },
                             StringSplitOptions.RemoveEmptyEntries));
                 }
@@ -113,11 +113,11 @@ namespace PowerPhoneTapi
             {
                 var callState = e.CallState == CallState.Connected ? PhoneCallState.Connected : PhoneCallState.Disconnected;
 
-                string CallerId = string.IsNullOrWhiteSpace(e.Call.ConnectedId) ? e.Call.CallerId : e.Call.ConnectedId;
+                string callerId = string.IsNullOrWhiteSpace(e.Call.ConnectedId) ? e.Call.CallerId : e.Call.ConnectedId;
 
-                if (CheckCall(CallerId))
+                if (CheckCall(callerId))
                 {
-                    NewCallStateChanged?.Invoke(this, new NewCallStateChangedEventArgs(CallerId, callState, e.Call.CallOrigin.HasFlag(CallOrigins.Inbound),timeStamp));
+                    NewCallStateChanged?.Invoke(this, new NewCallStateChangedEventArgs(callerId, callState, e.Call.CallOrigin.HasFlag(CallOrigins.Inbound),timeStamp));
                 }
             }
         }
@@ -161,7 +161,7 @@ namespace PowerPhoneTapi
             }
         }
 
-        private void SetActiveLine(Line _line)
+        private void SetActiveLine(Line line)
         {
             if (_tapiLine != null)
             {
@@ -173,9 +173,9 @@ namespace PowerPhoneTapi
                 _tapiLine = null;
             }
 
-            if (_line != null)
+            if (line != null)
             {
-                _tapiLine = FindLine(_line);
+                _tapiLine = FindLine(line);
 
                 if (_tapiLine != null)
                 {
@@ -191,8 +191,8 @@ namespace PowerPhoneTapi
                     {
                         _activeLine = null;
 
-                        throw new Exception("Unable to start monitoring TAPI Line " + _line.Id +
-                             " named " + _line.Name + ".", te);
+                        throw new Exception("Unable to start monitoring TAPI Line " + line.Id +
+                             " named " + line.Name + ".", te);
 
                     }
                     catch
@@ -204,14 +204,14 @@ namespace PowerPhoneTapi
                 }
             }
 
-            _activeLine = _line;
+            _activeLine = line;
         }
 
-        private TapiLine FindLine(Line _line)
+        private TapiLine FindLine(Line line)
         {
             foreach (TapiLine tl in _tapiManager.Lines)
             {
-                if (tl.Id == _line.Id)
+                if (tl.Id == line.Id)
                 {
                     return tl;
                 }
@@ -277,19 +277,19 @@ namespace PowerPhoneTapi
             return sb.ToString();
         }
 
-        string OutputAddressInfo(TapiAddress tl)
+        string OutputAddressInfo(TapiAddress address)
         {
             StringBuilder sb = new StringBuilder();
 
             sb.AppendLine("Address 情報");
 
-            sb.AppendLine("ID:" + tl.Id);
+            sb.AppendLine("ID:" + address.Id);
 
-            for (int k = 0; k < tl.Calls.Length; k++)
+            for (int k = 0; k < address.Calls.Length; k++)
             {
                 sb.AppendLine("========call " + k + "==================");
 
-                sb.AppendLine(this.OutputCallInfo(tl.Calls[k]));
+                sb.AppendLine(this.OutputCallInfo(address.Calls[k]));
 
                 sb.AppendLine("========call " + k + "^^^^^^^^^^^^^^^^");
 
@@ -394,12 +394,12 @@ namespace PowerPhoneTapi
             OnNewCallTrace(text.ToString());
         }
 
-        CallLog CreateNewCallLog(string callId, string Name, CallType type, DateTime timeStamp)
+        CallLog CreateNewCallLog(string callId, string name, CallType type, DateTime timeStamp)
         {
             return new CallLog
             {
                 CallId = callId,
-                CallName = Name,
+                CallName = name,
                 TimeStamp = timeStamp,
                 Type = type
             };
@@ -407,7 +407,7 @@ namespace PowerPhoneTapi
 
         private void LogCall(TapiCall call, DateTime timestamp)
         {
-            bool CreateCallLog = false;
+            bool createCallLog = false;
 
             var callId = "";
             var callName = "";
@@ -445,12 +445,12 @@ namespace PowerPhoneTapi
                     {
                         call.Tag = new CallProcessed(call.Id, DateTime.Now);
 
-                        CreateCallLog = true;
+                        createCallLog = true;
                     }
                 }
             }
 
-            if (CreateCallLog)
+            if (createCallLog)
             {
                 OnNewCallLog(CreateNewCallLog(callId, callName, callType, timestamp));
             }
@@ -458,7 +458,7 @@ namespace PowerPhoneTapi
 
         private bool CheckCall(string callId)
         {
-            if (!string.IsNullOrWhiteSpace(callId) && !IsIgonreCallCallIdStartsWith(callId) && !(callId.Trim().Length < _ignoreCallCallIdLength)) 
+            if (!string.IsNullOrWhiteSpace(callId) && !IsIgnoreCallCallIdStartsWith(callId) && !(callId.Trim().Length < _ignoreCallCallIdLength)) 
             {
                 return true;
 
@@ -467,14 +467,14 @@ namespace PowerPhoneTapi
             return false;
         }
 
-        private bool IsIgonreCallCallIdStartsWith(string callId)
+        private bool IsIgnoreCallCallIdStartsWith(string callId)
         {
             var result = false;
 
             if (!string.IsNullOrWhiteSpace(callId))
             {
 
-                foreach (string s in _ignoreCalIdsStartsWith)
+                foreach (string s in _ignoreCallCallIdsStartsWith)
                 {
                     var trimS = s.TrimStart(' ');
 
