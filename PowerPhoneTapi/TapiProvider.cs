@@ -131,7 +131,7 @@ namespace PowerPhoneTapi
         {
             if(_tapiLine != null)
             {
-                var phoneMade = _tapiLine.MakeCall(number);
+                _tapiLine.MakeCall(number);
             }
         }
 
@@ -154,7 +154,7 @@ namespace PowerPhoneTapi
                         {
                             Id = tl.Id,
                             Name = tl.Name
-                        }); ;
+                        });
                     }
                 }
 
@@ -184,8 +184,8 @@ namespace PowerPhoneTapi
                         _tapiLine.Open(_tapiLine.Capabilities.MediaModes);
 
                         _tapiLine.CallInfoChanged += tl_CallInfoChanged;
-                        _tapiLine.CallStateChanged += new EventHandler<CallStateEventArgs>(tl_CallStateChanged);
-                        _tapiLine.NewCall += new EventHandler<NewCallEventArgs>(tl_NewCall);
+                        _tapiLine.CallStateChanged += tl_CallStateChanged;
+                        _tapiLine.NewCall += tl_NewCall;
                     }
                     catch (TapiException te)
                     {
